@@ -11,9 +11,6 @@ namespace Fendalia.Nop.Utils
 {
     public static class LocalizationHelper
     {
-        /// <summary>
-        /// Adds the strings embedded in TPlugin's assembly as Localization/resources.json, for every language.
-        /// </summary>
         public static async Task AddOrUpdateLocalizationAsync<TPlugin>(ILocalizationService localizationService, ILanguageService languageService)
         {
             var assembly = typeof(TPlugin).Assembly;
@@ -28,8 +25,7 @@ namespace Fendalia.Nop.Utils
 namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
 {
     /// <summary>
-    /// Messages between plugins: one registers a handler by name; another sends that name, an entity id
-    /// and JSON text, and gets the handler's JSON back.
+    /// A plugin sends a registered name, an entity id and JSON text, and gets the handler's JSON back.
     /// </summary>
     public static class HubSynchronizationRegistry
     {
@@ -47,9 +43,6 @@ namespace Fendalia.Nop.Utils.SynchronizationHandlerRegistry
 
 namespace Fendalia.Nop.MenuTemplate.Templates
 {
-    /// <summary>
-    /// Adds the plugin's item, linking to its configure action, to the admin menu.
-    /// </summary>
     public abstract class BaseFendaliaMenuConsumer : IConsumer<AdminMenuCreatedEvent>
     {
         protected abstract string PluginSystemName { get; }

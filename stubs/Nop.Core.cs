@@ -1,4 +1,4 @@
-// Stands in for nopCommerce's Nop.Core: the host's contexts, file provider, entities and start-up contract.
+// Stands in for nopCommerce's Nop.Core.
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -67,9 +67,6 @@ namespace Nop.Core.Infrastructure
 
     public interface INopFileProvider { string MapPath(string path); }
 
-    /// <summary>
-    /// Maps "~/..." below the host's root, where the stand-in services keep their data as JSON files.
-    /// </summary>
     public class NopFileProvider(string rootPath) : INopFileProvider
     {
         private readonly string _rootPath = rootPath;

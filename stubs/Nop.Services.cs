@@ -1,4 +1,4 @@
-// Stands in for nopCommerce's Nop.Services: settings, locale resources, customers, notifications, pictures, plugins and events.
+// Stands in for nopCommerce's Nop.Services.
 using Microsoft.AspNetCore.Http;
 using Nop.Core.Configuration;
 using Nop.Core.Domain.Customers;
@@ -112,9 +112,6 @@ namespace Nop.Services.Media
         Task DeletePictureAsync(Picture picture);
     }
 
-    /// <summary>
-    /// Keeps each picture's record as JSON and its binary, through the virtual file members, beside it.
-    /// </summary>
     public class PictureService(INopFileProvider fileProvider) : IPictureService
     {
         private readonly INopFileProvider _fileProvider = fileProvider;
@@ -125,7 +122,7 @@ namespace Nop.Services.Media
 
         public async Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType)
         {
-            var ids = Directory.Exists(GetPath("")) ? Directory.GetFiles(GetPath(""), "*.json").Select(file => int.Parse(Path.GetFileNameWithoutExtension(file))) : [];
+            var ids = Directory.CreateDirectory(GetPath("")).GetFiles("*.json").Select(file => int.Parse(Path.GetFileNameWithoutExtension(file.Name)));
             var picture = new Picture { Id = ids.DefaultIfEmpty().Max() + 1, MimeType = mimeType };
             await NopFileProvider.WriteJsonAsync(GetPath($"{picture.Id}.json"), picture);
             await SavePictureInFileAsync(picture.Id, pictureBinary, mimeType);
@@ -154,15 +151,7 @@ namespace Nop.Services.Media
 
 namespace Nop.Services.Plugins
 {
-    public interface IPlugin
-    {
-        Task InstallAsync();
-        Task UpdateAsync(string currentVersion, string targetVersion);
-        Task UninstallAsync();
-        string GetConfigurationPageUrl();
-    }
-
-    public abstract class BasePlugin : IPlugin
+    public abstract class BasePlugin
     {
         public virtual Task InstallAsync() => Task.CompletedTask;
         public virtual Task UpdateAsync(string currentVersion, string targetVersion) => Task.CompletedTask;
@@ -173,7 +162,7 @@ namespace Nop.Services.Plugins
 
 namespace Nop.Services.Common
 {
-    public interface IMiscPlugin : Plugins.IPlugin { }
+    public interface IMiscPlugin { }
 }
 
 namespace Nop.Services.Events

@@ -1,4 +1,4 @@
-// Stands in for nopCommerce's Nop.Web.Framework: admin area, base controller, filter, admin menu and the host's service registrations.
+// Stands in for nopCommerce's Nop.Web.Framework, with the host's service registrations.
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
@@ -53,9 +53,6 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 {
     public static class ServiceCollectionExtensions
     {
-        /// <summary>
-        /// The host's services, keeping their data below rootPath; registered before the plugins' start-ups.
-        /// </summary>
         public static IServiceCollection AddNopHostServices(this IServiceCollection services, string rootPath) => services
             .AddHttpContextAccessor()
             .AddSingleton<INopFileProvider>(new NopFileProvider(rootPath))

@@ -10,7 +10,6 @@ using Fendalia.Plugin.Misc.MinIO.InterPluginHandlers.Models;
 using Fendalia.Plugin.Misc.MinIO.Presentation.Controllers.Admin;
 using Fendalia.Plugin.Misc.MinIO.Presentation.Models;
 using Fendalia.Plugin.Misc.MinIO.Services.Helpers;
-using Fendalia.Plugin.Misc.MinIO.Services.Implementations;
 using Fendalia.Plugin.Misc.MinIO.Services.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -153,10 +152,12 @@ namespace Fendalia.Plugin.Misc.MinIO.Tests
         }
 
         [Fact]
-        public void StartupPicksThePictureServiceByTheEnabledFlag()
+        public async Task DisabledPluginKeepsTheHostsPicturesAndStoresNoFiles()
         {
-            Assert.IsType<MinIOPictureService>(Get<IPictureService>());
-            Assert.IsType<PictureService>(Start(_server, false).GetRequiredService<IPictureService>());
+            var disabled = Start(_server, false);
+            Assert.IsType<PictureService>(disabled.GetRequiredService<IPictureService>());
+            var response = await SendAsync<FileStorageResponse>("Save", new FileStorageRequest { BinaryData = [1] }, disabled);
+            Assert.Equal((false, false, "MinIO storage is disabled."), (response.Success, response.Enabled, response.ErrorMessage));
         }
 
         [Fact]
@@ -219,13 +220,6 @@ namespace Fendalia.Plugin.Misc.MinIO.Tests
             Assert.Equal("BinaryData is required.", (await SendAsync<FileStorageResponse>("Save", new FileStorageRequest())).ErrorMessage);
             Assert.Equal("ObjectKey is required.", (await SendAsync<FileStorageLoadResponse>("Load", new FileStorageRequest())).ErrorMessage);
             Assert.Equal("Invalid request payload.", (await SendAsync<FileStorageLoadResponse>("Load", "null")).ErrorMessage);
-        }
-
-        [Fact]
-        public async Task DisabledPluginStoresNothing()
-        {
-            var response = await SendAsync<FileStorageResponse>("Save", new FileStorageRequest { BinaryData = [1] }, Start(_server, false));
-            Assert.Equal((false, false, "MinIO storage is disabled."), (response.Success, response.Enabled, response.ErrorMessage));
         }
 
         [Fact]

@@ -52,10 +52,6 @@ namespace Fendalia.Plugin.Misc.MinIO.Services.Implementations
             return Stored(request.ObjectKey);
         }, Failed);
 
-        /// <summary>
-        /// Runs the storage call once the plugin is enabled and the request holds what the call needs;
-        /// a refusal or a storage error becomes a failed response.
-        /// </summary>
         private async Task<T> RunAsync<T>(FileStorageRequest request, bool needsKey, bool needsData, Func<Task<T>> action, Func<string, T> failed)
         {
             if (!_settings.Enabled)
