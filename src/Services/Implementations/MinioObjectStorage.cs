@@ -40,7 +40,7 @@ namespace Fendalia.Plugin.Misc.MinIO.Services.Implementations
                 await _minioClient.StatObjectAsync(new StatObjectArgs().WithBucket(bucket).WithObject(objectName));
                 return true;
             }
-            catch (ObjectNotFoundException)
+            catch (MinioException exception) when (exception is ObjectNotFoundException or BucketNotFoundException)
             {
                 return false;
             }
