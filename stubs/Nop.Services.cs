@@ -118,7 +118,9 @@ namespace Nop.Services.Media
 
         private string GetPath(object fileName) => _fileProvider.MapPath($"~/App_Data/Pictures/{fileName}");
 
-        private string GetFilePath(int pictureId, string mimeType) => GetPath($"{pictureId:0000000}_0.{mimeType.Split('/').Last()}");
+        private string GetFilePath(int pictureId, string mimeType) => GetPath(GetFileName(pictureId, mimeType));
+
+        protected static string GetFileName(int pictureId, string mimeType) => $"{pictureId:0000000}_0.{mimeType.Split('/').Last()}";
 
         public async Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType)
         {
@@ -142,8 +144,11 @@ namespace Nop.Services.Media
         protected virtual Task SavePictureInFileAsync(int pictureId, byte[] pictureBinary, string mimeType) =>
             File.WriteAllBytesAsync(GetFilePath(pictureId, mimeType), pictureBinary);
 
-        protected virtual async Task<byte[]> LoadPictureFromFileAsync(int pictureId, string mimeType) =>
-            File.Exists(GetFilePath(pictureId, mimeType)) ? await File.ReadAllBytesAsync(GetFilePath(pictureId, mimeType)) : [];
+        protected virtual async Task<byte[]> LoadPictureFromFileAsync(int pictureId, string mimeType)
+        {
+            var path = GetFilePath(pictureId, mimeType);
+            return File.Exists(path) ? await File.ReadAllBytesAsync(path) : [];
+        }
 
         protected virtual Task DeletePictureOnFileSystemAsync(Picture picture) => Task.Run(() => File.Delete(GetFilePath(picture.Id, picture.MimeType)));
     }

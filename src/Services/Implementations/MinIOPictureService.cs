@@ -15,7 +15,7 @@ namespace Fendalia.Plugin.Misc.MinIO.Services.Implementations
         private readonly MinIOSettings _settings = settings;
         private readonly IMinioObjectStorage _objectStorage = objectStorage;
 
-        private string GetObjectName(int pictureId, string mimeType) => $"{_settings.Prefix}/{pictureId:0000000}_0.{mimeType.Split('/').Last()}";
+        private string GetObjectName(int pictureId, string mimeType) => $"{_settings.Prefix}/{GetFileName(pictureId, mimeType)}";
 
         protected override async Task SavePictureInFileAsync(int pictureId, byte[] pictureBinary, string mimeType)
         {
