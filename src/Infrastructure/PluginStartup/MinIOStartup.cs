@@ -68,7 +68,7 @@ namespace Fendalia.Plugin.Misc.MinIO.Infrastructure.PluginStartup
             services.AddSingleton<IMinioObjectStorage, MinioObjectStorage>();
             // Builds a temporary provider just to read the Enabled flag while services are still
             // being registered. The picture service choice is then fixed until restart.
-            var sp = services.BuildServiceProvider();
+            using var sp = services.BuildServiceProvider();
             var pluginSettings = sp.GetRequiredService<MinIOSettings>();
             if (pluginSettings.Enabled)
             {
